@@ -36,8 +36,7 @@ namespace EMSWrapperProject
             String classname = classtype.Name.ToUpper();
             if (classname.IndexOf("DICTIONARY") > -1)
             {
-                Dictionary<string, object> temp_dict = (Dictionary<string, object>)result;
-                EMSUtil.HandleError(temp_dict);
+                EMSUtil.HandleError((Dictionary<string, object>)result);
             }
             else if (classname.Equals("STRING"))
             {
@@ -45,13 +44,11 @@ namespace EMSWrapperProject
             }
             else if (classname.Equals("DATASET"))
             {
-                DataSet tempDataSet = (DataSet)result;
-                EMSUtil.HandleError(tempDataSet);
+                EMSUtil.HandleError((DataSet)result);
             }
             else if (classname.Equals("XMLDOCUMENT"))
             {
-                XmlDocument tempDoc = (XmlDocument)result;
-                EMSUtil.HandleError(tempDoc);
+                EMSUtil.HandleError((XmlDocument)result);
             }
 
         }

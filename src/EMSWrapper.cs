@@ -128,7 +128,7 @@ namespace EMSWrapperProject
             {
                 EMSUtil.CheckForError(response.StatusCode.ToString());
                 T result = new JsonFormatClass<T>().formatResponse(response);
-                EMSUtil.CheckForError((Object)result);
+                EMSUtil.CheckForError(result);
                 return result;
             }
         }

@@ -94,7 +94,7 @@ namespace EMSWrapperProject
         {
             String serializedString = (string)this.getJsonFromResponse(httpResponse);
             serializedString = "{items:" + serializedString + "}";
-            XmlDocument docToReturn = (XmlDocument)JsonConvert.DeserializeXmlNode(serializedString);
+            XmlDocument docToReturn = JsonConvert.DeserializeXmlNode(serializedString);
             return docToReturn;
         }
         /// <summary>
@@ -142,10 +142,9 @@ namespace EMSWrapperProject
         /// <returns>String object, serialized</returns>
         private String getJsonFromDataSet(T ds)
         {
-            JavaScriptSerializer jsSerializer = new JavaScriptSerializer();
-            DataSet dSetInsert = (DataSet)Convert.ChangeType(ds, typeof(T));
+            DataSet dSetInsert = (DataSet)(object)ds;
             XmlDocument xDoc = new XmlDocument();
-            System.IO.StringWriter sw = new StringWriter();
+            StringWriter sw = new StringWriter();
             XmlTextWriter xw = new XmlTextWriter(sw);
             dSetInsert.WriteXml(xw, XmlWriteMode.IgnoreSchema);
             string keyValue = sw.ToString();
@@ -162,8 +161,7 @@ namespace EMSWrapperProject
         /// <returns>String object, serialized</returns>
         private String getJsonFromXML(T xmlDoc)
         {
-            JavaScriptSerializer jsSerializer = new JavaScriptSerializer();
-            XmlDocument doc = (XmlDocument)Convert.ChangeType(xmlDoc, typeof(T));
+            XmlDocument doc = (XmlDocument)(object)xmlDoc;
             string serializedString = JsonConvert.SerializeXmlNode(doc.DocumentElement);
             return serializedString;
         }
