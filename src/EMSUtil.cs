@@ -87,16 +87,16 @@ namespace EMSWrapperProject
         /// <summary>
         /// This function is to check whether the stat passes OK or not
         /// </summary>
-        /// <param name="p">Dictionary object to check whether the OK stat is in it.</param>
-        public static void HandleError(Dictionary<string, object> p)
+        /// <param name="response">Dictionary object to check whether the OK stat is in it.</param>
+        public static void HandleError(Dictionary<string, object> response)
         {
-            if ((p.ContainsKey("stat") && p["stat"].ToString().ToUpper().Equals("OK")))
+            if ((response.ContainsKey("stat") && response["stat"].ToString().ToUpper().Equals("OK")))
             {
                 //Nothing
             }
-            else if ((p.ContainsKey("stat") && p["stat"].ToString().ToUpper().Equals("FAIL")))
+            else if ((response.ContainsKey("stat") && response["stat"].ToString().ToUpper().Equals("FAIL")))
             {
-                throw new EMSException(p["desc"].ToString(), p["code"].ToString());
+                throw new EMSException(response["desc"].ToString(), response["code"].ToString());
             }
             else
             {
@@ -106,22 +106,22 @@ namespace EMSWrapperProject
         /// <summary>
         /// This function is to check whether the response string has the stat OK or not
         /// </summary>
-        /// <param name="p">string object to check whether the OK stat is in it.</param>
-        public static void HandleError(string p)
+        /// <param name="response">string object to check whether the OK stat is in it.</param>
+        public static void HandleError(string response)
         {
             JavaScriptSerializer jsSerializer = new JavaScriptSerializer();
-            Dictionary<string, object> p1 = jsSerializer.Deserialize<Dictionary<string, object>>(p);
-            EMSUtil.HandleError(p1);
+            Dictionary<string, object> responseDict = jsSerializer.Deserialize<Dictionary<string, object>>(response);
+            EMSUtil.HandleError(responseDict);
         }
         /// <summary>
         /// This function is to check whether the response DataSet has the stat OK or not
         /// </summary>
-        /// <param name="p">DataSet object to check whether the OK stat is in it.</param>
-        public static void HandleError(DataSet p)
+        /// <param name="response">DataSet object to check whether the OK stat is in it.</param>
+        public static void HandleError(DataSet response)
         {
-            if (p.Tables.Count > 0 && p.Tables[0].Rows.Count > 0)
+            if (response.Tables.Count > 0 && response.Tables[0].Rows.Count > 0)
             {
-                DataRow workRow = p.Tables[0].Rows[0];
+                DataRow workRow = response.Tables[0].Rows[0];
                 if ((workRow.Table.Columns.IndexOf("stat") > -1 && workRow["stat"].ToString().ToUpper().Equals("OK")))
                 {
                     //Nothing
@@ -130,7 +130,7 @@ namespace EMSWrapperProject
                 {
                     throw new EMSException(workRow["desc"].ToString(), workRow["code"].ToString());
                 }
-                else if (!p.Tables[0].TableName.Contains("listResponse"))
+                else if (!response.Tables[0].TableName.Contains("listResponse"))
                 {
                     throw new Exception("Internal error, please contact your administrator.");
                 }
@@ -171,25 +171,25 @@ namespace EMSWrapperProject
         /// <summary>
         /// Call by the initial_login, to form a String token from the string response.
         /// </summary>
-        /// <param name="p">String response to retrive the session id</param>
+        /// <param name="response">String response to retrive the session id</param>
         /// <returns>String token after forming</returns>
-        public static String formEmsToken(string p)
+        public static String formEmsToken(string response)
         {
-            if (p.Contains("<stat>ok"))
-                return p.Substring(p.IndexOf("sessionId") + 10, 32);
+            if (response.Contains("<stat>ok"))
+                return response.Substring(response.IndexOf("sessionId") + 10, 32);
             else
                 return "";
         }
         /// <summary>
         /// Call by the initial_login, to form a String token from the DataSet.
         /// </summary>
-        /// <param name="p">DataSet to retrive the session id</param>
+        /// <param name="response">DataSet to retrive the session id</param>
         /// <returns>String token after forming</returns>
-        public static String formEmsToken(DataSet p)
+        public static String formEmsToken(DataSet response)
         {
-            if (p.Tables.Count > 0 && p.Tables[0].Rows.Count > 0)
+            if (response.Tables.Count > 0 && response.Tables[0].Rows.Count > 0)
             {
-                DataRow workRow = p.Tables[0].Rows[0];
+                DataRow workRow = response.Tables[0].Rows[0];
                 if ((workRow.Table.Columns.IndexOf("stat") > -1 && workRow["stat"].ToString().ToUpper().Equals("OK")))
                 {
                     return workRow["SessionId"].ToString();
