@@ -142,7 +142,7 @@ namespace EMSWrapperProject
         /// <returns>String object, serialized</returns>
         private String getJsonFromDataSet(T ds)
         {
-            DataSet dSetInsert = (DataSet)(object)ds;
+            DataSet dSetInsert = (DataSet)Convert.ChangeType(ds, typeof(T));
             XmlDocument xDoc = new XmlDocument();
             StringWriter sw = new StringWriter();
             XmlTextWriter xw = new XmlTextWriter(sw);
@@ -161,7 +161,7 @@ namespace EMSWrapperProject
         /// <returns>String object, serialized</returns>
         private String getJsonFromXML(T xmlDoc)
         {
-            XmlDocument doc = (XmlDocument)(object)xmlDoc;
+            XmlDocument doc = (XmlDocument)Convert.ChangeType(xmlDoc, typeof(T));
             string serializedString = JsonConvert.SerializeXmlNode(doc.DocumentElement);
             return serializedString;
         }
